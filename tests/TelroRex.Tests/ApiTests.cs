@@ -35,6 +35,7 @@ sealed class AlmacenDePrueba : IAlmacenSeguro
 public class ApiTests(ServidorDePrueba servidor) : IClassFixture<ServidorDePrueba>
 {
     private const string Ana = "ana.lopez@ejemplo.mx";
+    private static readonly CuentaSip CuentaAna = new() { Email = Ana, Socid = 101, Nombre = "Ana López" };
 
     [Fact]
     public async Task Vincular_ConCorreoYCodigo_GuardaLaCuentaCifrada()
@@ -80,9 +81,8 @@ public class ApiTests(ServidorDePrueba servidor) : IClassFixture<ServidorDePrueb
             Assert.Equal((false, 0), (r.Ok, r.Code));
             Assert.NotEmpty(r.Error);
 
-            var cuenta = new CuentaSip { Email = Ana, Socid = 101, Nombre = "Ana López" };
-            Assert.Empty(await DidApi.Estados(cuenta));
-            var compra = await DidApi.Comprar(cuenta, "+525541000000");
+            Assert.Empty(await DidApi.Estados(CuentaAna));
+            var compra = await DidApi.Comprar(CuentaAna, "+525541000000");
             Assert.Equal((false, 0), (compra.Ok, compra.Codigo));
         }
         finally { Environment.SetEnvironmentVariable("VALRELIO_API_URL", antes); }
@@ -91,14 +91,13 @@ public class ApiTests(ServidorDePrueba servidor) : IClassFixture<ServidorDePrueb
     [Fact]
     public async Task Numeros_PorEstadoYCiudad_De25En25()
     {
-        var cuenta = new CuentaSip { Email = Ana, Socid = 101, Nombre = "Ana López" };
-        var estado = Assert.Single(await DidApi.Estados(cuenta), e => e.Estado == "Ciudad de México");
+        var estado = Assert.Single(await DidApi.Estados(CuentaAna), e => e.Estado == "Ciudad de México");
         Assert.Equal("Ciudad de México (30 libres)", estado.Etiqueta);
-        var ciudad = Assert.Single(await DidApi.Ciudades(cuenta, estado.Estado));
+        var ciudad = Assert.Single(await DidApi.Ciudades(CuentaAna, estado.Estado));
 
-        var primera = await DidApi.Disponibles(cuenta, estado.Estado, ciudad.Ciudad, 25, null);
+        var primera = await DidApi.Disponibles(CuentaAna, estado.Estado, ciudad.Ciudad, 25, null);
         Assert.Equal(25, primera.Count);
-        var segunda = await DidApi.Disponibles(cuenta, estado.Estado, ciudad.Ciudad, 25, primera[^1].Numero);
+        var segunda = await DidApi.Disponibles(CuentaAna, estado.Estado, ciudad.Ciudad, 25, primera[^1].Numero);
         Assert.Equal(5, segunda.Count);
         Assert.Equal(30, primera.Concat(segunda).Select(n => n.Numero).Distinct().Count());
     }
@@ -106,22 +105,21 @@ public class ApiTests(ServidorDePrueba servidor) : IClassFixture<ServidorDePrueb
     [Fact]
     public async Task Comprar_RevisaIdentificacionSaldoYDisponibilidad()
     {
-        var ana = new CuentaSip { Email = Ana, Socid = 101, Nombre = "Ana López" };
         var bruno = new CuentaSip { Email = "bruno.diaz@ejemplo.mx", Socid = 102, Nombre = "Bruno Díaz" };
-        var numeros = await DidApi.Disponibles(ana, "Jalisco", "Guadalajara", 25, null);
+        var numeros = await DidApi.Disponibles(CuentaAna, "Jalisco", "Guadalajara", 25, null);
 
         var sinIdentificacion = await DidApi.Comprar(bruno, numeros[0].Numero);
         Assert.Equal(428, sinIdentificacion.Codigo);
         Assert.Equal(["Identificación oficial (INE)", "Comprobante de domicilio"], sinIdentificacion.Faltantes.Select(f => f.Etiqueta));
 
-        Assert.Equal(402, (await DidApi.Comprar(ana, numeros[0].Numero)).Codigo);
+        Assert.Equal(402, (await DidApi.Comprar(CuentaAna, numeros[0].Numero)).Codigo);
 
         servidor.Datos.Clientes.Single(c => c.Socid == 101).Saldo = 1000m;
-        var compra = await DidApi.Comprar(ana, numeros[0].Numero);
+        var compra = await DidApi.Comprar(CuentaAna, numeros[0].Numero);
         Assert.True(compra.Ok);
         Assert.Equal((numeros[0].Numero, DateTime.Today.AddMonths(1).ToString("yyyy-MM-dd"), "completo"), (compra.Numero, compra.ProximoCobro, compra.Modo));
 
-        Assert.Equal(409, (await DidApi.Comprar(ana, numeros[0].Numero)).Codigo);
-        Assert.Equal("ruta", (await DidApi.Comprar(ana, numeros[1].Numero)).Modo);
+        Assert.Equal(409, (await DidApi.Comprar(CuentaAna, numeros[0].Numero)).Codigo);
+        Assert.Equal("ruta", (await DidApi.Comprar(CuentaAna, numeros[1].Numero)).Modo);
     }
 }
