@@ -24,6 +24,9 @@ public partial class VentanaDid
     private readonly CuentaSip _cuenta;
     private readonly ObservableCollection<NumeroDisponible> _numeros = new();
 
+    /// <summary>Sube con cada consulta de ciudades o de la lista de números: una respuesta que llega cuando ya se eligió otra cosa se descarta.</summary>
+    private int _consulta;
+
     /// <summary>True si al cerrar se compró algún número: así el llamador sabe si tiene que volver a pedir la lista.</summary>
     public bool Compro { get; private set; }
 
@@ -81,7 +84,9 @@ public partial class VentanaDid
         TxtEstadoLista.Text = "Consultando ciudades…";
         TxtEstadoLista.Visibility = Visibility.Visible;
 
+        var consulta = ++_consulta;
         var ciudades = await DidApi.Ciudades(_cuenta, est.Estado);
+        if (consulta != _consulta) return;
         if (ciudades.Count == 0)
         {
             TxtEstadoLista.Text = "No hay ciudades con números en ese estado.";
@@ -108,7 +113,9 @@ public partial class VentanaDid
         _numeros.Clear();
         BtnVerMas.Visibility = Visibility.Collapsed;
 
+        var consulta = ++_consulta;
         var lista = await DidApi.Disponibles(_cuenta, est.Estado, ciudad.Ciudad, 25, null);
+        if (consulta != _consulta) return;
         if (lista.Count == 0)
         {
             TxtEstadoLista.Text = "No quedan números libres en esa ciudad.";
@@ -201,9 +208,11 @@ public partial class VentanaDid
         BtnVerMas.IsEnabled = false;
         BtnVerMas.Content = "Buscando…";
         var ultimo = _numeros[^1].Numero;
+        var consulta = _consulta;
         var mas = await DidApi.Disponibles(_cuenta, est.Estado, ciudad.Ciudad, 25, ultimo);
         BtnVerMas.IsEnabled = true;
         BtnVerMas.Content = "Ver más números";
+        if (consulta != _consulta) return;
 
         if (mas.Count == 0)
         {
@@ -218,7 +227,9 @@ public partial class VentanaDid
     {
         if (CmbEstado.SelectedItem is not EstadoDid est) return;
         if (CmbCiudad.SelectedItem is not CiudadDid ciudad) return;
+        var consulta = ++_consulta;
         var lista = await DidApi.Disponibles(_cuenta, est.Estado, ciudad.Ciudad, 25, null);
+        if (consulta != _consulta) return;
         _numeros.Clear();
         foreach (var n in lista) _numeros.Add(n);
     }
