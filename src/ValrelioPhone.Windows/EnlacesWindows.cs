@@ -128,7 +128,7 @@ public static class EnlacesWindows
         try
         {
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
-                "ms-settings:defaultapps?registeredAppUser=VALRELIOPhone") { UseShellExecute = true });
+                "ms-settings:defaultapps?registeredAppUser=" + NOMBRE_REGISTRO) { UseShellExecute = true });
         }
         catch
         {
