@@ -10,7 +10,7 @@ namespace TelroRex;
 /// </summary>
 public partial class Modal : UserControl
 {
-    private System.Action? _alAceptar;
+    private Action? _alAceptar;
 
     public Modal() => InitializeComponent();
 
@@ -25,7 +25,7 @@ public partial class Modal : UserControl
     }
 
     /// <summary>Pregunta de sí o no. Si acepta, ejecuta la acción.</summary>
-    public void Confirmar(string titulo, string cuerpo, string botonOk, System.Action alAceptar)
+    public void Confirmar(string titulo, string cuerpo, string botonOk, Action alAceptar)
     {
         Preparar(titulo, cuerpo);
         BtnModalOk.Content = botonOk;
@@ -57,19 +57,19 @@ public partial class Modal : UserControl
 
     private void AgregarEnlace(string texto, string url)
     {
-        var b = new System.Windows.Controls.Button
+        var b = new Button
         {
             Content = texto,
             Style = (Style)FindResource("Plano"),
-            HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
+            HorizontalAlignment = HorizontalAlignment.Center,
             Margin = new Thickness(0, 0, 0, 8),
             Tag = url,
         };
         b.Click += (s, e) =>
         {
-            if ((s as System.Windows.Controls.Button)?.Tag is not string u || string.IsNullOrEmpty(u)) return;
+            if ((s as Button)?.Tag is not string u || string.IsNullOrEmpty(u)) return;
             try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(u) { UseShellExecute = true }); }
-            catch (System.Exception ex) { System.Console.WriteLine($">>> enlace: {ex.Message}"); }
+            catch (Exception ex) { Console.WriteLine($">>> enlace: {ex.Message}"); }
         };
         PanelEnlaces.Children.Add(b);
     }
@@ -86,8 +86,7 @@ public partial class Modal : UserControl
     private void Mostrar()
     {
         Visibility = Visibility.Visible;
-        var a = new DoubleAnimation(0.0, 1.0, TimeSpan.FromMilliseconds(120));
-        Velo.BeginAnimation(OpacityProperty, a);
+        Velo.BeginAnimation(OpacityProperty, new DoubleAnimation(0.0, 1.0, TimeSpan.FromMilliseconds(120)));
     }
 
     public void Ocultar() => Visibility = Visibility.Collapsed;
